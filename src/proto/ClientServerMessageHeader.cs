@@ -1,5 +1,14 @@
+using ProtoBuf;
+
 namespace com.torvinex.network.proto
 {
+	[ProtoContract]
+	public class ClientServerMessageHeader
+	{
+		[ProtoMember (1)] public string tokenid;
+		[ProtoMember (2)] public bool supportsCompression;
+	}
+
     public enum GatewayStatus
 	{
 		GW_OK =  1,

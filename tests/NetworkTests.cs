@@ -1,0 +1,76 @@
+using com.torvinex.network;
+using com.torvinex.network.proto;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+public class NetworkTests : INetworkResponseListener, NetworkListener {
+	string heard = "";
+	public int TimeoutMilliseconds { get; set; }
+	void INetworkResponseListener.OnNetworkResponse (NetworkResponse response) { heard += response.payload[0] + " "; }
+	void NetworkListener.OnNetworkConnected () { heard += "connected "; }
+	void NetworkListener.OnNetworkDisconnected () { heard += "disconnected "; }
+
+	DalneTec Connect (int port) {
+		DalneTec network = new ();
+		network.Config.port = port;
+		network.NetworkListener = this;
+		network.OnSend = bytes => heard += "sent ";
+		network.OnFatalError = error => heard += error + " ";
+		network.OnPushMessageReceived += response => heard += "push " + response.payload[0] + " ";
+		network.Connect ();
+		return network;
+	}
+
+	INetworkCall Send (DalneTec network, byte payload) {
+		return network.Send (new ClientServerMessageHeader (), [payload], this);
+	}
+
+	void Until (DalneTec network, string text) {
+		for (int i = 0; i < 500 && !heard.EndsWith (text); i++) {
+			network.Update ();
+			Thread.Sleep (10);
+		}
+	}
+
+	[Fact]
+	public void AnswersReachTheirListenerAndOthersGetThemAsPushes () {
+		int port = GameServer.Start (0);
+		DalneTec other = Connect (port);
+		other.Pause ();
+		Until (other, "connected ");
+		DalneTec network = Connect (port);
+		Send (network, 1);
+		Send (network, 0).Cancel ();
+		Send (network, 2);
+		Assert.True (network.FlushCallsBlocking (5, true));
+		Thread.Sleep (100);
+		other.Update ();
+		Send (network, 0);
+		network.Dispose ();
+		Assert.Equal (0, network.NumberOfRequestsInQueue);
+		other.Resume ();
+		Until (other, "push 2 ");
+		Assert.Equal ("connected connected sent sent 1 2 disconnected push 1 push 2 ", heard);
+	}
+
+	[Fact]
+	public void FatalErrorsDisconnectAndUnansweredCallsAreSentAgain () {
+		TcpListener silent = new (IPAddress.Loopback, 0);
+		silent.Start ();
+		DalneTec network = Connect (((IPEndPoint) silent.LocalEndpoint).Port);
+		TimeoutMilliseconds = 300;
+		Send (network, 1);
+		Until (network, "TIMEOUT ");
+		silent.Stop ();
+		network.Connect ();
+		Until (network, "DISCONNECT ");
+		network.Config.port = GameServer.Start (0);
+		network.Connect ();
+		Until (network, "1 ");
+		new TcpClient ("localhost", network.Config.port).GetStream ().Write ([0, 0, 0, 4, 0, 0, 0, 9]);
+		Until (network, "DECODE ");
+		Assert.Equal ("connected sent disconnected TIMEOUT disconnected DISCONNECT connected sent 1 disconnected DECODE ", heard);
+	}
+}
