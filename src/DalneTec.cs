@@ -32,7 +32,6 @@ namespace com.torvinex.network
 
 		public void Connect () {
 			if (State == NetworkState.NotConnected) {
-				Log ("Connecting");
 				State = NetworkState.Connecting;
 				TcpClient connection = client = new ();
 				ConcurrentQueue<InboundMessage> messages = inbound;
@@ -49,7 +48,6 @@ namespace com.torvinex.network
 			if (State != NetworkState.NotConnected) {
 				State = NetworkState.NotConnected;
 				client.Close ();
-				Log ("Disconnected");
 				if (NetworkListener != null) {
 					NetworkListener.OnNetworkDisconnected ();
 				}
@@ -141,7 +139,7 @@ namespace com.torvinex.network
 						payload = bytes[(4 + headerLength)..]
 					}));
 				}
-			} catch (Exception) {
+			} catch {
 				if (messages == inbound) {
 					readError = error;
 				}
@@ -150,17 +148,8 @@ namespace com.torvinex.network
 
 		void Fail (NetworkErrorType error) {
 			Disconnect ();
-			if (Config.logger != null) {
-				Config.logger.LogNetworkError (error.ToString ());
-			}
 			if (OnFatalError != null) {
 				OnFatalError (error);
-			}
-		}
-
-		void Log (string message) {
-			if (Config.logger != null) {
-				Config.logger.LogNetwork (message);
 			}
 		}
 	}

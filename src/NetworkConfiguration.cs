@@ -11,7 +11,6 @@ namespace com.torvinex.network
 		public int defaultTimeoutMs = 10000;
 		public bool useCompression;
 		public HeaderExternalizer headerExternalizer = new ();
-		public INetworkLoggable logger;
 	}
 
 	public class HeaderExternalizer

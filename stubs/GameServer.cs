@@ -1,11 +1,7 @@
-// Stand-in for the game's server: echoes each framed message to every connected client.
-using System;
+// Stand-in for the game's server: echoes each message to every client.
 using System.Buffers.Binary;
-using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 GameServer.Start (int.Parse (args[0]));
 
@@ -37,9 +33,6 @@ public static class GameServer {
 							}
 						}
 					} catch {
-						lock (clients) {
-							clients.Remove (client);
-						}
 					}
 				}).Start ();
 			}

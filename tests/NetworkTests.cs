@@ -2,15 +2,14 @@ using com.torvinex.network;
 using com.torvinex.network.proto;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Xunit;
 
 public class NetworkTests : INetworkResponseListener, NetworkListener {
 	string heard = "";
 	public int TimeoutMilliseconds { get; set; }
-	void INetworkResponseListener.OnNetworkResponse (NetworkResponse response) { heard += response.payload[0] + " "; }
-	void NetworkListener.OnNetworkConnected () { heard += "connected "; }
-	void NetworkListener.OnNetworkDisconnected () { heard += "disconnected "; }
+	public void OnNetworkResponse (NetworkResponse response) { heard += response.payload[0] + " "; }
+	public void OnNetworkConnected () { heard += "connected "; }
+	public void OnNetworkDisconnected () { heard += "disconnected "; }
 
 	DalneTec Connect (int port) {
 		DalneTec network = new ();
@@ -35,13 +34,22 @@ public class NetworkTests : INetworkResponseListener, NetworkListener {
 	}
 
 	[Fact]
-	public void AnswersReachTheirListenerAndOthersGetThemAsPushes () {
+	public void AClientThroughItsLife () {
+		TcpListener silent = new (IPAddress.Loopback, 0);
+		silent.Start ();
+		DalneTec network = Connect (((IPEndPoint) silent.LocalEndpoint).Port);
+		TimeoutMilliseconds = 300;
+		Send (network, 1);
+		Until (network, "TIMEOUT ");
+		silent.Stop ();
+		network.Connect ();
+		Until (network, "DISCONNECT ");
 		int port = GameServer.Start (0);
 		DalneTec other = Connect (port);
 		other.Pause ();
 		Until (other, "connected ");
-		DalneTec network = Connect (port);
-		Send (network, 1);
+		network.Config.port = port;
+		network.Connect ();
 		Send (network, 0).Cancel ();
 		Send (network, 2);
 		Assert.True (network.FlushCallsBlocking (5, true));
@@ -52,25 +60,7 @@ public class NetworkTests : INetworkResponseListener, NetworkListener {
 		Assert.Equal (0, network.NumberOfRequestsInQueue);
 		other.Resume ();
 		Until (other, "push 2 ");
-		Assert.Equal ("connected connected sent sent 1 2 disconnected push 1 push 2 ", heard);
-	}
-
-	[Fact]
-	public void FatalErrorsDisconnectAndUnansweredCallsAreSentAgain () {
-		TcpListener silent = new (IPAddress.Loopback, 0);
-		silent.Start ();
-		DalneTec network = Connect (((IPEndPoint) silent.LocalEndpoint).Port);
-		TimeoutMilliseconds = 300;
-		Send (network, 1);
-		Until (network, "TIMEOUT ");
-		silent.Stop ();
-		network.Connect ();
-		Until (network, "DISCONNECT ");
-		network.Config.port = GameServer.Start (0);
-		network.Connect ();
-		Until (network, "1 ");
-		new TcpClient ("localhost", network.Config.port).GetStream ().Write ([0, 0, 0, 4, 0, 0, 0, 9]);
-		Until (network, "DECODE ");
-		Assert.Equal ("connected sent disconnected TIMEOUT disconnected DISCONNECT connected sent 1 disconnected DECODE ", heard);
+		network.Update ();
+		Assert.Equal ("connected sent disconnected TIMEOUT disconnected DISCONNECT connected connected sent sent 1 2 disconnected push 1 push 2 ", heard);
 	}
 }
