@@ -1,4 +1,3 @@
-// The engine's part: sends each message, then calls Update once a frame for five seconds.
 #:project ../src/Network.csproj
 using com.torvinex.network;
 using com.torvinex.network.proto;

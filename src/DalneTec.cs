@@ -110,7 +110,12 @@ namespace com.torvinex.network
 				queue.RemoveAt (0);
 				byte[] bytes = call.PrepareToSend (Config.defaultTimeoutMs);
 				sent.Add (call);
-				client.GetStream ().Write (bytes);
+				try {
+					client.GetStream ().Write (bytes);
+				} catch {
+					Fail (NetworkErrorType.DISCONNECT);
+					break;
+				}
 				LastSendTime = DateTime.UtcNow;
 				if (OnSend != null) {
 					OnSend (bytes);

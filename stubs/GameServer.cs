@@ -1,4 +1,4 @@
-// Stand-in for the game's server: echoes each message to every client.
+// Stand-in for the game's server, echoing to every client.
 using System.Buffers.Binary;
 using System.Net;
 using System.Net.Sockets;

@@ -1,4 +1,4 @@
-// Stand-in for Unity: MonoBehaviour with its test of a live component.
+// Stand-in for Unity's MonoBehaviour.
 namespace UnityEngine
 {
 	public class MonoBehaviour

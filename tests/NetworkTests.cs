@@ -15,7 +15,6 @@ public class NetworkTests : INetworkResponseListener, NetworkListener {
 		DalneTec network = new ();
 		network.Config.port = port;
 		network.NetworkListener = this;
-		network.OnSend = bytes => heard += "sent ";
 		network.OnFatalError = error => heard += error + " ";
 		network.OnPushMessageReceived += response => heard += "push " + response.payload[0] + " ";
 		network.Connect ();
@@ -40,10 +39,13 @@ public class NetworkTests : INetworkResponseListener, NetworkListener {
 		DalneTec network = Connect (((IPEndPoint) silent.LocalEndpoint).Port);
 		TimeoutMilliseconds = 300;
 		Send (network, 1);
+		Send (network, 2);
 		Until (network, "TIMEOUT ");
-		silent.Stop ();
+		network.OnSend = bytes => silent.Stop ();
 		network.Connect ();
 		Until (network, "DISCONNECT ");
+		network.Connect ();
+		network.FlushCallsBlocking (0.1f);
 		int port = GameServer.Start (0);
 		DalneTec other = Connect (port);
 		other.Pause ();
@@ -51,7 +53,6 @@ public class NetworkTests : INetworkResponseListener, NetworkListener {
 		network.Config.port = port;
 		network.Connect ();
 		Send (network, 0).Cancel ();
-		Send (network, 2);
 		Assert.True (network.FlushCallsBlocking (5, true));
 		Thread.Sleep (100);
 		other.Update ();
@@ -61,6 +62,6 @@ public class NetworkTests : INetworkResponseListener, NetworkListener {
 		other.Resume ();
 		Until (other, "push 2 ");
 		network.Update ();
-		Assert.Equal ("connected sent disconnected TIMEOUT disconnected DISCONNECT connected connected sent sent 1 2 disconnected push 1 push 2 ", heard);
+		Assert.Equal ("connected disconnected TIMEOUT connected disconnected DISCONNECT disconnected DISCONNECT connected connected 1 2 disconnected push 1 push 2 ", heard);
 	}
 }
