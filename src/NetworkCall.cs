@@ -1,7 +1,5 @@
 using com.torvinex.network.proto;
 using System;
-using System.Net.Sockets;
-using UnityEngine;
 
 namespace com.torvinex.network
 {
